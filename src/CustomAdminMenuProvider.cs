@@ -1,0 +1,30 @@
+/*
+ * Adds one admin menu entry, "Master Language Switcher", under the admin tools path; it opens the
+ * /MasterLanguageSwitcher/Index action and is shown only to users who pass the "master:language"
+ * policy.
+ */
+using EPiServer.Shell.Navigation;
+using System.Collections.Generic;
+
+namespace MasterLanguageSwitcher
+{
+    [MenuProvider]
+    public class CustomAdminMenuProvider : IMenuProvider
+    {
+        public IEnumerable<MenuItem> GetMenuItems()
+        {
+            var menuItemPath = new UrlMenuItem("Master Language Switcher", "/global/cms/admin/tools/masterlanguageswitcher", "/MasterLanguageSwitcher/Index")
+            {
+                SortIndex = -100,
+                AuthorizationPolicy = "master:language"
+            };
+
+            var menuItems = new List<MenuItem>
+            {
+                (MenuItem)menuItemPath
+            };
+
+            return menuItems;
+        }
+    }
+}
