@@ -1,4 +1,5 @@
 #pragma warning disable 1591
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.MasterLanguageSwitcherViews_Views_Index), @"mvc.1.0.view", @"/MasterLanguageSwitcherViews/Views/Index.cshtml")]
 
 namespace AspNetCoreGeneratedDocument
 {
