@@ -38,18 +38,25 @@ public class SwitcherTests
     [Fact]
     public async Task SwitchConvertsMissingTargetAndSwitchesExistingOne()
     {
-        using var host = new TestHost(TestHost.Content(1, null) + TestHost.Content(2, 1) +
-            "INSERT INTO tblContentLanguage VALUES (2, 2, 'sv2'); INSERT INTO tblContentProperty VALUES (2, 2, 'sv');");
+        using var host = new TestHost(TestHost.Content(1, null) + TestHost.Content(2, 1) + TestHost.Content(3, 1) +
+            "INSERT INTO tblContentLanguage VALUES (2, 2, 'sv2'); INSERT INTO tblContentProperty VALUES (2, 2, 'sv');" +
+            "CREATE TRIGGER WorkContentLocked BEFORE UPDATE ON tblWorkContent WHEN OLD.fkContentID = 3 BEGIN SELECT RAISE(ABORT, 'locked'); END;");
 
         var converted = await Json(await host.Switch("{\"rootContentId\":1,\"targetCulture\":\"sv\"}"));
         var switched = await Json(await host.Switch("{\"rootContentId\":2,\"targetCulture\":\"sv\"}"));
+        var failed = await Json(await host.Switch("{\"rootContentId\":3,\"targetCulture\":\"sv\"}"));
 
         Assert.True(converted.GetProperty("ok").GetBoolean());
         Assert.Equal(1, converted.GetProperty("result").GetProperty("converted").GetInt32());
         Assert.Equal(1, switched.GetProperty("result").GetProperty("switched").GetInt32());
-        Assert.Equal(0, host.Scalar("SELECT COUNT(*) FROM tblContent WHERE fkMasterLanguageBranchID <> 2"));
+        Assert.Equal(1, failed.GetProperty("result").GetProperty("failed").GetInt32());
+        Assert.Equal(0, host.Scalar("SELECT COUNT(*) FROM tblContent WHERE fkMasterLanguageBranchID <> 2 AND pkID <> 3"));
+        Assert.Equal(1, host.Scalar("SELECT fkMasterLanguageBranchID FROM tblContent WHERE pkID = 3"));
         foreach (var table in new[] { "tblContentLanguage", "tblContentProperty", "tblWorkContent" })
+        {
             Assert.Equal(0, host.Scalar($"SELECT COUNT(*) FROM {table} WHERE fkContentID = 1 AND fkLanguageBranchID = 1"));
+            Assert.Equal(0, host.Scalar($"SELECT COUNT(*) FROM {table} WHERE fkContentID = 3 AND fkLanguageBranchID = 2"));
+        }
         Assert.Equal(1, host.Scalar("SELECT COUNT(*) FROM tblContentLanguage WHERE fkContentID = 2 AND fkLanguageBranchID = 1"));
     }
 
@@ -82,12 +89,13 @@ public class SwitcherTests
     {
         using var host = new TestHost(TestHost.Content(1, null) + TestHost.Content(2, 1) + TestHost.Content(3, 2) +
             TestHost.Content(10, null, type: 1) + TestHost.Content(11, null, type: 1) + TestHost.Content(20, 1, type: 2) + TestHost.Content(30, null) +
-            "INSERT INTO tblContentSoftlink VALUES (2, 'g10'), (10, 'g11');");
+            TestHost.Content(12, 1, type: 1) + TestHost.Content(40, 1) + "INSERT INTO tblContentSoftlink VALUES (2, 'g10'), (10, 'g11'), (40, 'g12');");
         var result = (await Json(await host.Switch("{\"rootContentId\":1,\"targetCulture\":\"de\",\"processChildren\":true}"))).GetProperty("result");
 
-        Assert.Equal(6, result.GetProperty("converted").GetInt32());
-        Assert.Equal(["1", "2", "3"], result.GetProperty("pages").EnumerateArray().Select(p => p.GetProperty("page").GetProperty("contentId").GetString()!.Split('(', ')')[1]));
+        Assert.Equal(8, result.GetProperty("converted").GetInt32());
+        Assert.Equal(["1", "2", "3", "40"], result.GetProperty("pages").EnumerateArray().Select(p => p.GetProperty("page").GetProperty("contentId").GetString()!.Split('(', ')')[1]));
         Assert.Equal(2, result.GetProperty("pages")[1].GetProperty("blocks").GetArrayLength());
+        Assert.Equal("c12 (12)", result.GetProperty("pages")[3].GetProperty("blocks")[0].GetProperty("contentId").GetString());
         Assert.Equal("c20 (20)", result.GetProperty("media")[0].GetProperty("contentId").GetString());
         Assert.Equal(1, host.Scalar("SELECT fkMasterLanguageBranchID FROM tblContent WHERE pkID = 30"));
     }

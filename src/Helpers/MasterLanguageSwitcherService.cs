@@ -145,7 +145,9 @@ public class MasterLanguageSwitcherService : IMasterLanguageSwitcherService
                 }
 
                 // Ids classified as Block or Unknown are neither changed nor reported by this
-                // loop.
+                // loop; a block is released so that a later page's softlinks can still change it.
+                if (contentType == ContentTypeCategory.Block)
+                    processedIds.Remove(pageId);
                 if (contentType == ContentTypeCategory.Page)
                 {
                     var pagePackage = new PageWithBlocksResult();
@@ -319,12 +321,14 @@ public class MasterLanguageSwitcherService : IMasterLanguageSwitcherService
         }
         else
         {
-            // Target version doesn't exist yet.
+            // Target version doesn't exist yet. The four updates run in one transaction, so a failure
+            // or cancellation part-way leaves none of them applied.
+            await using var conversionTx = (SqlTransaction)await cn.BeginTransactionAsync(ct);
             // Step 1: Point the master language in tblContent at the target branch.
             string updateContentPublishedSql = @"UPDATE tblContent
                                    SET fkMasterLanguageBranchID = @target
                                    WHERE pkId = @id;";
-            await ExecNonQueryAsync(cn, tx, updateContentPublishedSql, ct,
+            await ExecNonQueryAsync(cn, conversionTx, updateContentPublishedSql, ct,
                 new SqlParameter("@target", SqlDbType.Int) { Value = targetLangNid },
                 new SqlParameter("@id", SqlDbType.Int) { Value = contentId });
             
@@ -335,7 +339,7 @@ public class MasterLanguageSwitcherService : IMasterLanguageSwitcherService
             // After this and the next two updates, the rows that belonged to the previous master
             // branch belong to the target branch, so the previous language no longer has a version
             // for this item.
-            await ExecNonQueryAsync(cn, tx, moveDataSql, ct,
+            await ExecNonQueryAsync(cn, conversionTx, moveDataSql, ct,
                 new SqlParameter("@target", SqlDbType.Int) { Value = targetLangNid },
                 new SqlParameter("@id", SqlDbType.Int) { Value = contentId },
                 new SqlParameter("@prev", SqlDbType.Int) { Value = prevLangNid.Value });
@@ -344,7 +348,7 @@ public class MasterLanguageSwitcherService : IMasterLanguageSwitcherService
             string updateContentLanguageSql = @"UPDATE tblContentLanguage
                                 SET fkLanguageBranchID = @target
                                 WHERE fkContentID = @id AND fkLanguageBranchID = @prev;";
-            await ExecNonQueryAsync(cn, tx, updateContentLanguageSql, ct,
+            await ExecNonQueryAsync(cn, conversionTx, updateContentLanguageSql, ct,
                 new SqlParameter("@target", SqlDbType.Int) { Value = targetLangNid },
                 new SqlParameter("@id", SqlDbType.Int) { Value = contentId },
                 new SqlParameter("@prev", SqlDbType.Int) { Value = prevLangNid.Value });
@@ -353,10 +357,11 @@ public class MasterLanguageSwitcherService : IMasterLanguageSwitcherService
             string updateWorkContentSql = @"UPDATE tblWorkContent
                                 SET fkLanguageBranchID = @target
                                 WHERE fkContentID = @id AND fkLanguageBranchID = @prev;";
-            await ExecNonQueryAsync(cn, tx, updateWorkContentSql, ct,
+            await ExecNonQueryAsync(cn, conversionTx, updateWorkContentSql, ct,
                 new SqlParameter("@target", SqlDbType.Int) { Value = targetLangNid },
                 new SqlParameter("@id", SqlDbType.Int) { Value = contentId },
                 new SqlParameter("@prev", SqlDbType.Int) { Value = prevLangNid.Value });
+            await conversionTx.CommitAsync(ct);
             return new ContentChangeResult
             {
                 ContentId = $"{content.Name} ({contentId})",

@@ -9,7 +9,7 @@ namespace SqlServer;
 
 public sealed class TdsServer : IDisposable
 {
-    private const byte PreLogin = 0x12, Login7 = 0x10, SqlBatch = 0x01, Rpc = 0x03, Attention = 0x06, Reply = 0x04;
+    private const byte PreLogin = 0x12, Login7 = 0x10, SqlBatch = 0x01, Rpc = 0x03, Attention = 0x06, TransactionManager = 0x0E, Reply = 0x04;
     private const ushort DoneMore = 0x01, DoneError = 0x02, DoneCount = 0x10, DoneAttention = 0x20;
     private const int PacketSize = 4096;
     // LCID 0x0409 (en-US), case and accent insensitive, sort id 52.
@@ -74,6 +74,7 @@ public sealed class TdsServer : IDisposable
                         case SqlBatch: Execute(w, db, Encoding.Unicode.GetString(body, HeadersLength(body), body.Length - HeadersLength(body)), []); break;
                         case Rpc: ExecuteRpc(w, db, body); break;
                         case Attention: WriteDone(w, DoneAttention, 0); break;
+                        case TransactionManager: ExecuteTransaction(w, db, body); break;
                         default: return;
                     }
                     WriteMessage(stream, reply.ToArray());
@@ -182,6 +183,35 @@ public sealed class TdsServer : IDisposable
             values.Add((name, ReadValue(r)));
         }
         Execute(w, db, (string)values[0].Value!, values.Skip(2));
+    }
+
+    // Requests 5 (begin), 7 (commit) and 8 (rollback) of the connection's one transaction.
+    private static void ExecuteTransaction(BinaryWriter w, SqliteConnection db, byte[] body)
+    {
+        ushort request = BinaryPrimitives.ReadUInt16LittleEndian(body.AsSpan(HeadersLength(body)));
+        try
+        {
+            using var cmd = db.CreateCommand();
+            cmd.CommandText = request == 5 ? "BEGIN" : request == 7 ? "COMMIT" : "ROLLBACK";
+            cmd.ExecuteNonQuery();
+        }
+        catch (SqliteException ex)
+        {
+            WriteError(w, ex.Message);
+            WriteDone(w, DoneError, 0);
+            return;
+        }
+        // ENVCHANGE 8 (begun) gives the new transaction descriptor, 9 (committed) and 10 (rolled back) the old one.
+        w.Write((byte)0xE3);
+        w.Write((ushort)11);
+        w.Write((byte)(request == 5 ? 8 : request == 7 ? 9 : 10));
+        if (request != 5)
+            w.Write((byte)0);
+        w.Write((byte)8);
+        w.Write(1L);
+        if (request == 5)
+            w.Write((byte)0);
+        WriteDone(w, 0, 0);
     }
 
     private static object? ReadValue(BinaryReader r)
