@@ -4,6 +4,7 @@
  * policy.
  */
 using EPiServer.Shell.Navigation;
+using MasterLanguageSwitcher.Models;
 using System.Collections.Generic;
 
 namespace MasterLanguageSwitcher
@@ -16,7 +17,7 @@ namespace MasterLanguageSwitcher
             var menuItemPath = new UrlMenuItem("Master Language Switcher", "/global/cms/admin/tools/masterlanguageswitcher", "/MasterLanguageSwitcher/Index")
             {
                 SortIndex = -100,
-                AuthorizationPolicy = "master:language"
+                AuthorizationPolicy = Constants.PolicyName
             };
 
             var menuItems = new List<MenuItem>

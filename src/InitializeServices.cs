@@ -12,6 +12,7 @@ using EPiServer.Framework.Initialization;
 using EPiServer.ServiceLocation;
 using EPiServer.Shell.Modules;
 using MasterLanguageSwitcher.Helpers;
+using MasterLanguageSwitcher.Models;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -33,9 +34,9 @@ namespace MasterLanguageSwitcher
             {
                 // The name match ignores case, so an existing entry spelled
                 // "masterlanguageswitcher" also counts as present.
-                if (!pm.Items.Any(i => i.Name.Equals("MasterLanguageSwitcher", StringComparison.OrdinalIgnoreCase)))
+                if (!pm.Items.Any(i => i.Name.Equals(Constants.ModuleName, StringComparison.OrdinalIgnoreCase)))
                 {
-                    pm.Items.Add(new ModuleDetails { Name = "MasterLanguageSwitcher" });
+                    pm.Items.Add(new ModuleDetails { Name = Constants.ModuleName });
                 }
             });
 
@@ -53,7 +54,7 @@ namespace MasterLanguageSwitcher
             {
                 // This policy name must match the AuthorizationPolicy string on the menu item, or
                 // the entry's check refers to a policy that does not exist.
-                options.AddPolicy("master:language", DefaultPolicy);
+                options.AddPolicy(Constants.PolicyName, DefaultPolicy);
             });
         }
 
