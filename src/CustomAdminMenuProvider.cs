@@ -14,7 +14,7 @@ namespace MasterLanguageSwitcher
     {
         public IEnumerable<MenuItem> GetMenuItems()
         {
-            var menuItemPath = new UrlMenuItem("Master Language Switcher", "/global/cms/admin/tools/masterlanguageswitcher", "/MasterLanguageSwitcher/Index")
+            var menuItem = new UrlMenuItem("Master Language Switcher", "/global/cms/admin/tools/masterlanguageswitcher", "/MasterLanguageSwitcher/Index")
             {
                 SortIndex = -100,
                 AuthorizationPolicy = Constants.PolicyName
@@ -22,7 +22,7 @@ namespace MasterLanguageSwitcher
 
             var menuItems = new List<MenuItem>
             {
-                (MenuItem)menuItemPath
+                menuItem
             };
 
             return menuItems;
