@@ -16,7 +16,7 @@ namespace MasterLanguageSwitcher
             // with view Index resolves to /MasterLanguageSwitcherViews/Views/Index.cshtml.
             IEnumerable<string> locations = new[]
            {
-                $"/{{1}}Views/Views/{{0}}.cshtml"
+                "/{1}Views/Views/{0}.cshtml"
             };
 
             // Union puts this pattern ahead of the default locations and drops duplicates.

@@ -325,10 +325,10 @@ public class MasterLanguageSwitcherService : IMasterLanguageSwitcherService
             // or cancellation part-way leaves none of them applied.
             await using var conversionTx = (SqlTransaction)await cn.BeginTransactionAsync(ct);
             // Step 1: Point the master language in tblContent at the target branch.
-            string updateContentPublishedSql = @"UPDATE tblContent
+            string updateContentMasterSql = @"UPDATE tblContent
                                    SET fkMasterLanguageBranchID = @target
                                    WHERE pkId = @id;";
-            await ExecNonQueryAsync(cn, conversionTx, updateContentPublishedSql, ct,
+            await ExecNonQueryAsync(cn, conversionTx, updateContentMasterSql, ct,
                 new SqlParameter("@target", SqlDbType.Int) { Value = targetLangNid },
                 new SqlParameter("@id", SqlDbType.Int) { Value = contentId });
             
@@ -366,7 +366,7 @@ public class MasterLanguageSwitcherService : IMasterLanguageSwitcherService
             {
                 ContentId = $"{content.Name} ({contentId})",
                 Action = ContentChangeAction.Converted,
-                Message = $"Converted to target language."
+                Message = "Converted to target language."
             };
         }
     }
